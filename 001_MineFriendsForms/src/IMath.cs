@@ -1,0 +1,7 @@
+namespace MineFriendsForms
+{
+	public interface IMath
+	{
+		string MD5Hash(string input);
+	}
+}

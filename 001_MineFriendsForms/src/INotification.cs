@@ -1,0 +1,7 @@
+namespace MineFriendsForms
+{
+	public interface INotification
+	{
+		void RegisterUser(string userId);
+	}
+}
