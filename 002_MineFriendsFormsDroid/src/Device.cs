@@ -4,6 +4,8 @@ using Android.OS;
 using Android.Telephony;
 using Xamarin.Forms;
 
+[assembly: Dependency(typeof(MineFriendsForms.Droid.Device))]
+
 namespace MineFriendsForms.Droid
 {
 	public class Device : Java.Lang.Object, IDevice

@@ -3,6 +3,8 @@ using Android.Content.PM;
 using MineFriendsPCL;
 using Xamarin.Forms;
 
+[assembly: Dependency(typeof(MineFriendsForms.Droid.LaunchProcess))]
+
 namespace MineFriendsForms.Droid
 {
     internal class LaunchProcess : ILaunchProcess

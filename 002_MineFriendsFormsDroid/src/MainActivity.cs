@@ -8,7 +8,7 @@ using Xamarin.Forms.Platform.Android;
 
 namespace MineFriendsForms.Droid
 {
-    [Activity(Label = "MineFriends", Icon = "@drawable/icon", MainLauncher = false, ConfigurationChanges = ConfigChanges.Orientation | ConfigChanges.ScreenSize)]
+    [Activity(Label = "MineFriends", Icon = "@drawable/icon", MainLauncher = true, ConfigurationChanges = ConfigChanges.Orientation | ConfigChanges.ScreenSize)]
     public class MainActivity : FormsApplicationActivity
     {
         FirebaseAnalytics firebaseAnalytics;

@@ -1,6 +1,8 @@
 using Android.App;
 using Xamarin.Forms;
 
+[assembly: Dependency(typeof(MineFriendsForms.Droid.Notification))]
+
 namespace MineFriendsForms.Droid
 {
     public class Notification : INotification
