@@ -60,11 +60,11 @@ public class Servers
         var servers = new Servers();
         servers.listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
         servers.listener.Start();
-        servers.Serve();
+        System.Threading.Tasks.Task.Run(servers.Serve);
         return servers;
     }
 
-    async void Serve()
+    async System.Threading.Tasks.Task Serve()
     {
         while (listener.IsListening)
         {
