@@ -97,7 +97,6 @@ namespace Xamarin.Forms.Platform.Android
 
         protected void LoadApplication(Application application)
         {
-            Application.SetCurrentApplication(application);
             application.SendStart();
             if (application.MainPage is TabbedPage tabs)
             {
