@@ -12,8 +12,6 @@ namespace MineFriendsForms
 			InitializeComponent();
             this.Title = "About";
 
-            // DependencyService.Get returns null when no implementation is registered. In that
-            // case the next line throws NullReferenceException.
             IDevice device = DependencyService.Get<IDevice>();
 
             textTitle.Text = "MineFriends v" + device.AppVersionName();

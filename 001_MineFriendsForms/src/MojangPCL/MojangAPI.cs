@@ -105,13 +105,11 @@ namespace MojangPCL
     public class Profile
     {
         public string id { get; set; }
-        public string name { get; set; }
     }
 
     public class AuthResponse
     {
         public RequestResult Result { get; set; }
-        public string errorMessage { get; set; }
         public Profile selectedProfile { get; set; }
     }
 
@@ -119,7 +117,6 @@ namespace MojangPCL
     {
         public RequestResult Result { get; set; }
         public string id { get; set; }
-        public string name { get; set; }
         [JsonProperty("errorMessage")]
         public string Message { get; set; }
     }
