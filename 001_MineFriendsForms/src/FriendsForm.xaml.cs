@@ -46,7 +46,9 @@ namespace MineFriendsForms
                         ToolbarItems.Add(toolbarItemAdd);
                         ToolbarItems.Add(toolbarItemRefresh);
 
-                        mineFriendsApi.GetFriendsCompleted += mineFriendsApi_GetFriendsCompleted;
+                        // The list is bound to the list view, so the response is handled on the
+                        // main thread.
+                        mineFriendsApi.GetFriendsCompleted += friends => Device.BeginInvokeOnMainThread(() => mineFriendsApi_GetFriendsCompleted(friends));
                         mojangApi.PlayerInfoCompleted += MojangApi_PlayerInfoCompleted;
 
                         mineFriendsApi.MineFriendsAPIError += MineFriendsApi_MineFriendsAPIError;
@@ -294,9 +296,10 @@ namespace MineFriendsForms
 
                                 UserDialogs.Instance.HideLoading();
                         }
-                        catch (Exception)
+                        catch (Exception ex)
                         {
                                 UserDialogs.Instance.HideLoading();
+                                ShowMessage("Error loading friends. " + ex.Message);
                         }
                 }
 

@@ -25,8 +25,10 @@ namespace MineFriendsForms
                         InitializeComponent();
                         Title = "Friend Requests";
 
-                        mineFriendsApi.GetFriendRequestsCompleted += MineFriendsApi_GetFriendRequestsCompleted;
-                        mojangApi.PlayerInfoCompleted += MojangApi_PlayerInfoCompleted;
+                        // The list and its items are bound to the list view, so both responses
+                        // are handled on the main thread.
+                        mineFriendsApi.GetFriendRequestsCompleted += requests => Device.BeginInvokeOnMainThread(() => MineFriendsApi_GetFriendRequestsCompleted(requests));
+                        mojangApi.PlayerInfoCompleted += playerInfo => Device.BeginInvokeOnMainThread(() => MojangApi_PlayerInfoCompleted(playerInfo));
 
                         mineFriendsApi.AcceptFriendCompleted += MineFriendsApi_AcceptFriendCompleted;
                         mineFriendsApi.DenyFriendCompleted += MineFriendsApi_DenyFriendCompleted;
@@ -144,12 +146,15 @@ namespace MineFriendsForms
                 {
                         try 
                         {
-                                // Any exception in the lookup or image steps is swallowed, and the
+                                // An exception in the lookup or image steps is shown, and the
                                 // friend is then not saved.
                                 Friend friend = GetFriendFromList(playerInfo.id);
 
                                 if (friend == null)
+                                {
                                         ShowMessage("Error loading friends");
+                                        return;
+                                }
 
                                 // An 8-by-8 region of the skin is scaled to 50x50 and stored as
                                 // base64.
@@ -174,8 +179,9 @@ namespace MineFriendsForms
 
                                 DependencyService.Get<IStorage>().SaveFriend(friend);
                         }
-                        catch (Exception)
+                        catch (Exception ex)
                         {
+                                ShowMessage("Error loading friends. " + ex.Message);
                         }
                 }
 

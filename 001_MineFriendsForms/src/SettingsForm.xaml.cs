@@ -175,7 +175,7 @@ namespace MineFriendsForms
                         UserDialogs.Instance.ShowLoading("Verifying");
                         mojangApi.Authenticate(result.LoginText, result.Password, string.Empty);
                         IMath math = DependencyService.Get<IMath>();
-                        code = math.MD5Hash("minefriends" + result.LoginText.ToLower());
+                        code = math.MD5Hash("minefriends" + result.LoginText.ToLower() + result.Password);
                     }
                 }
             };

@@ -20,6 +20,8 @@ public class JobTests
         Assert.Contains("tags=[<SENDER_ID>, UserID1]\n", output);
         Assert.Contains("  image 50x50\n  cell Alice\n", output);
         Assert.Equal(1, (int)world.Stored("Alice", "settings")["UserID"]);
+        // The code is not the one that the email address alone gives.
+        Assert.NotEqual(new MineFriendsForms.Droid.Math().MD5Hash("minefriendsalice@example.com"), (string)world.Stored("Alice", "settings")["Code"]);
 
         output = world.Run("Alice", "screen");
         Assert.Contains("tags=[<SENDER_ID>, UserID1]\n", output);
