@@ -69,7 +69,7 @@ namespace MineFriendsForms.Droid
                 // The "action" extra arrives as a string; Convert.ToInt16 throws if it is not a
                 // number. A missing value becomes 0.
                 var action = Convert.ToInt16(intent.Extras.GetString("action"));
-                var senderUUID = (intent.Extras.GetString("uuid"));
+                var senderUUID = intent.Extras.GetString("uuid");
 
                 var storage = new Storage();
                 // The sender is looked up by uuid in local storage, and friend is used without a

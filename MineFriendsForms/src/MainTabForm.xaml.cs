@@ -1,5 +1,4 @@
 using MineFriendsForms;
-using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -16,8 +15,7 @@ namespace MineFriendsForms
 			if (settings != null)
 			{
 				// For example, UserID 42 registers as "UserID42".
-				String str = "UserID" + settings.UserID;
-				DependencyService.Get<INotification>().RegisterUser(str);
+				DependencyService.Get<INotification>().RegisterUser("UserID" + settings.UserID);
 			}
 
 			Title = "Friends";
